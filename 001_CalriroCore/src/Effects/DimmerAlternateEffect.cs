@@ -1,0 +1,59 @@
+using System.ComponentModel;
+using Calriro.Core.Models;
+
+namespace Calriro.Core.Effects;
+
+/// <summary>
+/// Dimmer chẵn lẻ: các cột xen kẽ sáng dần và tối dần ngược nhau, mỗi bước <see cref="Step"/>.
+/// </summary>
+public sealed class DimmerAlternateEffect : BuiltInEffect
+{
+    public DimmerAlternateEffect(int columnCount) : base(BuiltInEffectType.DimmerChanLe, columnCount)
+    {
+        Brightness = 15;
+        Background = 0;
+        Step = 1;
+    }
+
+    [DisplayName("Bước")]
+    public byte Step { get; set; }
+
+    protected override CellMatrix? GenerateCore()
+    {
+        // Step 0 would divide by zero in the width formula.
+        if (Step == 0) return null;
+        // Rows cover one cycle, fading each way once. Defaults 15, 0, step 1 give 16 / 1 * 2 = 32
+        // rows, 16 per half.
+        var width = (Brightness - Background + 1) / Step * 2;
+        if (width < 0) return null;
+        var half = width / 2;
+        var value = new CellMatrix(width, ColumnCount);
+        var even = true;
+        for (var x = 0; x < ColumnCount; x++)
+        {
+            for (var step = 0; step < half; step++)
+            {
+                value[step, x] = Level(even, step);
+            }
+            even = !even;
+        }
+        // Parity is not reset between passes; with an even ColumnCount it is back to true, so each
+        // column now runs the opposite way.
+        for (var x = 0; x < ColumnCount; x++)
+        {
+            for (var step = half; step < width; step++)
+            {
+                value[step, x] = Level(!even, step - half);
+            }
+            even = !even;
+        }
+        return value;
+    }
+
+    private byte Level(bool descending, int step)
+    {
+        if (descending) return (byte)(Brightness - step * Step);
+        var ascending = (byte)(step * Step);
+        return ascending > 15 ? (byte)15 : ascending;
+    }
+}

@@ -52,7 +52,7 @@ public static class GroupComposer
                 }
             }
 
-            effect.Value.CopyTo(sheet.Cells, row, 0, append: false);
+            effect.Value.CopyTo(sheet.Cells, row, 0, cropColumn: false);
             row += rows;
         }
 

@@ -260,8 +260,8 @@ public sealed class GroupSheet
         // them. Lower must start right after upper. Slice bounds are inclusive.
         var saved = matrix.Slice(upper.Start, 0, upper.Start + upper.Length - 1, matrix.ColumnCount - 1);
         matrix.Slice(lower.Start, 0, lower.Start + lower.Length - 1, matrix.ColumnCount - 1)
-              .CopyTo(matrix, upper.Start, 0, append: false);
-        saved.CopyTo(matrix, upper.Start + lower.Length, 0, append: false);
+              .CopyTo(matrix, upper.Start, 0, cropColumn: false);
+        saved.CopyTo(matrix, upper.Start + lower.Length, 0, cropColumn: false);
     }
 
     /// <summary>Delete <paramref name="count"/> rows starting at <paramref name="row"/>, shifting everything below up.</summary>
@@ -297,7 +297,7 @@ public sealed class GroupSheet
         if (matrix.RowCount - (row + count) > 0)
         {
             matrix.Slice(row + count, 0, matrix.RowCount - 1, matrix.ColumnCount - 1)
-                  .CopyTo(matrix, row, 0, append: false);
+                  .CopyTo(matrix, row, 0, cropColumn: false);
         }
 
         matrix.RemoveLastRows(count);

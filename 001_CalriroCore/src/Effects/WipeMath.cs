@@ -18,7 +18,7 @@ internal static class WipeMath
     public static void CloseFromEdges(CellMatrix value, int columns, int rowCount, byte open, byte closed, bool reverse)
     {
         var row = new byte[columns];
-        Array.Fill(row, open);
+        for (var i = 0; i < row.Length; i++) row[i] = open;
 
         for (var edge = 0; edge < rowCount; edge++)
         {
@@ -34,7 +34,7 @@ internal static class WipeMath
     public static void OpenFromEdges(CellMatrix value, int columns, int rowCount, byte lit, byte dark, bool reverse)
     {
         var row = new byte[columns];
-        Array.Fill(row, dark);
+        for (var i = 0; i < row.Length; i++) row[i] = dark;
 
         for (var edge = 0; edge < rowCount; edge++)
         {

@@ -123,7 +123,7 @@ public sealed class SerialLink : IDisposable
             var read = _port.Read(buffer, 0, count);
             // Read may return fewer bytes than requested, so the array is trimmed to what actually
             // arrived.
-            return read == count ? buffer : buffer[..read];
+            return read == count ? buffer : buffer.AsSpan(0, read).ToArray();
         }
         catch (Exception e) when (e is IOException or InvalidOperationException or TimeoutException)
         {

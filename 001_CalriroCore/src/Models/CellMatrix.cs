@@ -23,7 +23,7 @@ public sealed class CellMatrix
         _columns = columnCount;
         _data = new byte?[rowCount * columnCount];
         if (fill != null)
-            Array.Fill(_data, fill);
+            for (var i = 0; i < _data.Length; i++) _data[i] = fill;
     }
 
     private CellMatrix(int rows, int columns, byte?[] data)

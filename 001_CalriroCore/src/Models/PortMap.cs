@@ -44,7 +44,7 @@ public sealed class PortMap
     public static PortMap CreateDefault(int channels, int portCount = 110)
     {
         var header = new byte[channels];
-        Array.Fill(header, (byte)1);
+        for (var i = 0; i < header.Length; i++) header[i] = 1;
 
         var map = new PortMap(header, new CellMatrix(SourceRows, SourceColumns), new CellMatrix(TargetRows, channels), portCount);
         for (var i = 0; i < channels; i++)
@@ -138,7 +138,7 @@ public sealed class PortMap
     /// <summary>Đặt cùng một số port cho mọi kênh.</summary>
     public void SetAllHeaders(byte portsPerChannel)
     {
-        Array.Fill(Header, portsPerChannel);
+        for (var i = 0; i < Header.Length; i++) Header[i] = portsPerChannel;
         RebuildFromHeader();
     }
 
@@ -243,7 +243,7 @@ public sealed class PortMap
         var map = CreateDefault(channels, portCount);
         map.Target.Clear();
         map.Source.Clear();
-        Array.Clear(map.Header);
+        Array.Clear(map.Header, 0, map.Header.Length);
 
         // At most PortCount bytes are read, never past the array; a start past the end reads
         // nothing.

@@ -13,4 +13,8 @@ public enum HardwareMode
     V90,
 
     V60,
+
+    Unknown,
+
+    Verification,
 }

@@ -525,7 +525,7 @@ public class CellGrid : Control
         // A second left press counts as a double click when it comes within the system
         // double-click time and within DoubleClickSlop pixels of the previous press. The previous
         // press is stored only at the end of this method.
-        var now = Environment.TickCount64;
+        var now = Environment.TickCount;
         _doubleClickPending = now - _lastMouseDownTicks <= SystemInformation.DoubleClickTime
             && e.Button == MouseButtons.Left
             && Math.Abs(e.X - _lastMouseDown.X) <= DoubleClickSlop

@@ -519,7 +519,7 @@ public class GroupEditor : UserControl
 		// Merging needs at least two rows.
 		if (sel.IsEmpty || sel.Height <= 1)
 			return;
-		_sheet.Group(sel.Y, sel.Height, unite: false);
+		_sheet.Group(sel.Y, sel.Height, groupDelay: false);
 		gridTiming.Invalidate();
 		MarkChanged();
 	}
@@ -545,7 +545,7 @@ public class GroupEditor : UserControl
 		// Keeps the timing column the user had selected, so the moved block stays highlighted in
 		// that column.
 		int col = gridTiming.SelectedRange.IsEmpty ? 0 : gridTiming.SelectedRange.X;
-		if (_sheet.MoveBlock(sel.Y, up, syncCells: false) is not { } block)
+		if (_sheet.MoveBlock(sel.Y, up, groupDelay: false) is not { } block)
 			return;
 		gridCells.ClearSelection();
 		gridTiming.Select(new Rectangle(col, block.Item1, 1, block.Item2));

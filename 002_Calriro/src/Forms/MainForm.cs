@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
+using Calriro.Bridge;
 using Calriro.Controls;
 using Calriro.Core.Effects;
 using Calriro.Core.Hardware;
@@ -489,14 +490,14 @@ public partial class MainForm : Form
 
         // Read-back locking is reported only for non-V6x boards, because V6x hardware does not get
         // the lock.
-        var locked = _config.LockReadBack && dlg.HardwareMode != HardwareMode.V6x;
+        var locked = _config.LockReadBack && dlg.HardwareMode != HardwareMode.V60;
         Toast.Show(
-            $"Thành công {(dlg.HardwareMode == HardwareMode.V6x ? "( Mạch V6.x ) " : string.Empty)}{(locked ? "\nĐã khoá đọc lại chương trình" : string.Empty)}",
+            $"Thành công {(dlg.HardwareMode == HardwareMode.V60 ? "( Mạch V6.x ) " : string.Empty)}{(locked ? "\nĐã khoá đọc lại chương trình" : string.Empty)}",
             "Thông báo", locked ? 20 : 10);
 
         // Ash boards ignore per-row delays, so the user is told that the shared delay is used
         // instead.
-        if (package.HasRowDelays && dlg.HardwareMode == HardwareMode.Ash)
+        if (package.HasRowDelays && dlg.HardwareMode == HardwareMode.V80)
         {
             Toast.Show("Mạch đời này chưa nhận trễ riêng từng dòng\nCác hiệu ứng chạy bằng trễ chung", "Thông báo", 30);
         }
@@ -552,7 +553,7 @@ public partial class MainForm : Form
 
         await RunDeviceTaskAsync(async link =>
         {
-            var info = await link.QueryAsync(DeviceCommand.Identify);
+            var info = await link.QueryAsync(DeviceCommand.ReadHardwareInfo);
             // Identify replies shorter than 5 bytes cannot supply info[2..4], which are read
             // below.
             if (info.Length < 5)
@@ -570,12 +571,12 @@ public partial class MainForm : Form
             // Read-back expects a 2-byte header plus one 1 KB block per unit reported in info[3];
             // a zero count is treated as one block. Example: info[3] = 4 gives 2 + 4 * 1024 = 4098
             // bytes.
-            var expected = 2 + Math.Max(1, info[3]) * 1024;
+            var expected = 2 + Math.Max(1, (int)info[3]) * 1024;
             var progress = new Progress<int>(read => progressRead.Value = Math.Min(read, expected));
             // Stale bytes from the Identify reply are dropped first so they are not counted as
             // program data.
             link.DiscardInput();
-            link.SendCommand(DeviceCommand.ReadProgram);
+            link.SendCommand(DeviceCommand.ReadFlash);
             // The maximum is set before the stream starts, and the progress callback clamps to
             // expected, so Value never exceeds Maximum.
             progressRead.Maximum = expected;
@@ -646,7 +647,7 @@ public partial class MainForm : Form
     {
         await RunDeviceTaskAsync(async link =>
         {
-            var info = HardwareInfo.Parse(await link.QueryAsync(DeviceCommand.Identify));
+            var info = HardwareInfo.Parse(await link.QueryAsync(DeviceCommand.ReadHardwareInfo));
             if (info is null)
             {
                 Toast.Show("Mạch không phản hồi", "Lỗi", 25);

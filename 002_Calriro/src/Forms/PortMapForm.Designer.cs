@@ -11,7 +11,7 @@ partial class PortMapForm
 
     private FlowLayoutPanel pnlToolbar = null!;
     private Label lblAuto = null!;
-    private NumberBox numAuto = null!;
+    private SingleStepNumericUpDown numAuto = null!;
     private Button btnReset = null!;
     private Button btnReadDevice = null!;
     private Button btnWriteDevice = null!;
@@ -47,7 +47,7 @@ partial class PortMapForm
         System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
         pnlToolbar = new System.Windows.Forms.FlowLayoutPanel();
         lblAuto = new System.Windows.Forms.Label();
-        numAuto = new NumberBox();
+        numAuto = new SingleStepNumericUpDown();
         btnReset = new System.Windows.Forms.Button();
         btnReadDevice = new System.Windows.Forms.Button();
         btnWriteDevice = new System.Windows.Forms.Button();

@@ -2,6 +2,7 @@ using Calriro.Controls;
 using Calriro.Core.Hardware;
 using Calriro.Core.Models;
 using Calriro.Core.Protocol;
+using Calriro.Services;
 
 namespace Calriro.Forms;
 
@@ -145,7 +146,7 @@ public partial class PortMapForm : Form
     {
         await WithDeviceAsync(async link =>
         {
-            byte[] info = await link.QueryAsync(DeviceCommand.GetInfo, 50);
+            byte[] info = await link.QueryAsync(DeviceCommand.ReadRom, 50);
             // Bytes 8 to 11 of the reply are copied into the frame, so a shorter reply is
             // rejected.
             if (info.Length < 12 || info[0] != 0x88 || info[1] != 0x01)
@@ -179,11 +180,11 @@ public partial class PortMapForm : Form
         {
             // The port count is applied first so that FromRom below builds the matrices with the
             // board's port count. A reply of 0 ports is ignored.
-            byte[] cnt = await link.QueryAsync(DeviceCommand.GetPortCount, 50);
+            byte[] cnt = await link.QueryAsync(DeviceCommand.ReadHardwareInfo, 50);
             if (cnt.Length > 2 && cnt[0] == 0x88 && cnt[1] == 0x03 && cnt[2] > 0)
                 _map.SetPortCount(cnt[2]);
 
-            byte[] info = await link.QueryAsync(DeviceCommand.GetInfo, 50);
+            byte[] info = await link.QueryAsync(DeviceCommand.ReadRom, 50);
             // At least 19 bytes are needed so there is map data from offset 18 onward.
             if (info.Length < 19 || info[0] != 0x88 || info[1] != 0x01)
             {

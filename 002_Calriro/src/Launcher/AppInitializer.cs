@@ -9,7 +9,9 @@ internal static class AppInitializer
 	{
 		global::System.Windows.Forms.Application.EnableVisualStyles();
 		global::System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+#if NET
 		global::System.Windows.Forms.Application.SetHighDpiMode(HighDpiMode.SystemAware);
 		global::System.Windows.Forms.Application.SetDefaultFont(new Font(new FontFamily("Segoe UI"), 9f));
+#endif
 	}
 }

@@ -31,7 +31,14 @@ public sealed class SerialLink : IDisposable
     /// </summary>
     private const int ReadBufferBytes = 65536;
 
+    /// <summary>
+    /// Mono never raises SerialPort.DataReceived, so there the link polls for incoming bytes
+    /// itself while the port is open.
+    /// </summary>
+    private static readonly bool s_pollForData = Type.GetType("Mono.Runtime") is not null;
+
     private readonly SerialPort _port;
+    private int _openCount;
 
     public SerialLink()
     {
@@ -70,6 +77,7 @@ public sealed class SerialLink : IDisposable
         {
             _port.PortName = portName;
             _port.Open();
+            StartPolling();
             return true;
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException
@@ -78,6 +86,37 @@ public sealed class SerialLink : IDisposable
             // Cổng vắng mặt, bị chiếm dụng, hoặc kéo rút giữa chừng
             return false;
         }
+    }
+
+    /// <summary>
+    /// Raises DataReceived from a background thread while bytes wait, as the driver's thread
+    /// would. Each open gets its own poller, which ends when the port closes or opens again.
+    /// </summary>
+    private void StartPolling()
+    {
+        if (!s_pollForData)
+        {
+            return;
+        }
+        var generation = ++_openCount;
+        new Thread(() =>
+        {
+            while (generation == _openCount && _port.IsOpen)
+            {
+                try
+                {
+                    if (_port.BytesToRead > 0)
+                    {
+                        DataReceived?.Invoke(this, EventArgs.Empty);
+                    }
+                }
+                catch (Exception e) when (e is IOException or InvalidOperationException)
+                {
+                    // Kéo rút giữa chừng; vòng lặp dừng khi cổng đóng
+                }
+                Thread.Sleep(PollIntervalMs);
+            }
+        }) { IsBackground = true }.Start();
     }
 
     public void Close()

@@ -126,9 +126,8 @@ internal static class Ui
     /// <summary>Types a path into a file dialog and confirms it.</summary>
     public static Action<Form> File(string path) => form =>
     {
-        var controls = All(form).ToList();
-        var label = controls.FindIndex(c => c is Label && c.Text == "File name:");
-        controls.Skip(label + 1).OfType<ComboBox>().First().Text = path;
+        // The file name box is the dialog's one editable combo box.
+        All(form).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
         All(form).OfType<Button>().First(b => b.Text is "Save" or "Open").PerformClick();
     };
 

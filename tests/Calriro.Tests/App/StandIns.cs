@@ -35,6 +35,20 @@ internal sealed class StandIns : IDisposable
         return server;
     }
 
+    /// <summary>
+    /// The board stand-in on /dev/ttyUSB7, started with <paramref name="options"/> (--v6, --model).
+    /// The test run needs the pty shim preloaded (README), or Mono cannot open the port.
+    /// </summary>
+    public static StandIns Board(string options = "")
+    {
+        var board = new StandIns("python3", $"{Path.Combine(Stubs, "board", "board.py")} --link /dev/ttyUSB7 {options}");
+        Assert.StartsWith("board ready", board._process.StandardOutput.ReadLine());
+        return board;
+    }
+
+    /// <summary>Makes the board act as a newly plugged one.</summary>
+    public void Plug() => Process.Start("kill", $"-USR1 {_process.Id}")!.WaitForExit();
+
     public void Dispose()
     {
         if (!_process.HasExited) _process.Kill();

@@ -64,8 +64,9 @@ public class PortMapGrid : Control
         if (_dragging is not { } cell) return;
         _dragging = null;
         // The pointer stays captured by this grid while the button is down, so the grid under it
-        // is looked up in the window.
-        var screen = PointToScreen(e.Location);
+        // is looked up in the window, at the pointer's screen position: Mono gives a release left
+        // of this grid the right X but a Y of -1.
+        var screen = MousePosition;
         if (FindForm() is not { } form || FindGrid(form, screen) is not { } target) return;
         var column = target.PointToClient(screen).X / target.CellSize;
         if (column < target._data.ColumnCount)

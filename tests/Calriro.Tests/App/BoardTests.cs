@@ -141,11 +141,13 @@ public class BoardTests
             {
                 var source = Ui.Field<PortMapGrid>(f, "gridSource");
                 var target = Ui.Field<PortMapGrid>(f, "gridTarget");
-                // Port 9, the first of the source, is dragged onto channel 2.
+                // Port 9, the first of the source, is dragged onto channel 2. Mono releases it left
+                // of the source grid with the right X but a Y of -1.
                 var cell = source.CellSize;
                 Ui.Protected(source, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell / 2, cell / 2, 0));
-                var drop = source.PointToClient(target.PointToScreen(new Point(cell + cell / 2, cell / 2)));
-                Ui.Protected(source, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, drop.X, drop.Y, 0));
+                Cursor.Position = target.PointToScreen(new Point(cell + cell / 2, cell / 2));
+                var drop = source.PointToClient(Cursor.Position);
+                Ui.Protected(source, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, drop.X, -1, 0));
                 Assert.Equal((byte?)9, target.Data[1, 1]);
 
                 Ui.Handler(f, "btnWriteDevice_Click");

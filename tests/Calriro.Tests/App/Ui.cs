@@ -11,6 +11,9 @@ namespace Calriro.Tests.App;
 internal static class Ui
 {
     private static readonly Lazy<SynchronizationContext> s_context = new(StartThread);
+    private static readonly Queue<Action<Form>> s_answers = new();
+    private static readonly HashSet<Form> s_answered = [];
+    private static readonly List<string> s_unexpected = [];
 
     private static SynchronizationContext StartThread()
     {
@@ -21,6 +24,9 @@ internal static class Ui
             Application.EnableVisualStyles();
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             context = SynchronizationContext.Current;
+            var dialogs = new System.Windows.Forms.Timer { Interval = 50 };
+            dialogs.Tick += (_, _) => AnswerDialogs();
+            dialogs.Start();
             ready.Set();
             Application.Run();
         }) { IsBackground = true };
@@ -30,10 +36,14 @@ internal static class Ui
         return context!;
     }
 
-    /// <summary>Runs <paramref name="body"/> on the UI thread and rethrows what it throws.</summary>
+    /// <summary>
+    /// Runs <paramref name="body"/> on the UI thread and rethrows what it throws. A dialog that no
+    /// answer was given for fails it too, with the dialog's text.
+    /// </summary>
     public static void Run(Action body)
     {
         Exception? failure = null;
+        var unexpected = "";
         s_context.Value.Send(_ =>
         {
             try { body(); }
@@ -41,9 +51,12 @@ internal static class Ui
             finally
             {
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+                if (s_unexpected.Count > 0) unexpected = "Unexpected dialog: " + string.Join("\n", s_unexpected) + "\n";
+                s_unexpected.Clear();
+                s_answered.Clear();
             }
         }, null);
-        if (failure is not null) throw new Xunit.Sdk.XunitException(failure.ToString());
+        if (failure is not null || unexpected.Length > 0) throw new Xunit.Sdk.XunitException(unexpected + failure);
     }
 
     /// <summary>Pumps the message loop until <paramref name="done"/> holds; fails after the timeout.</summary>
@@ -103,20 +116,30 @@ internal static class Ui
     /// </summary>
     public static IDisposable Answer(params Action<Form>[] answers)
     {
-        var pending = new Queue<Action<Form>>(answers);
-        var answered = new HashSet<Form>();
-        var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
+        foreach (var answer in answers) s_answers.Enqueue(answer);
+        return new Answers();
+    }
+
+    private sealed class Answers : IDisposable
+    {
+        public void Dispose() => s_answers.Clear();
+    }
+
+    /// <summary>
+    /// Gives each new modal dialog the next answer. A dialog with no answer left is noted for
+    /// <see cref="Run"/> and closed, with every dialog open under it, so that the test goes on.
+    /// </summary>
+    private static void AnswerDialogs()
+    {
+        var open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList();
+        foreach (var form in open.Where(f => !s_answered.Contains(f)))
         {
-            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !answered.Contains(f)).ToList())
-            {
-                if (pending.Count == 0) return;
-                answered.Add(form);
-                pending.Dequeue()(form);
-            }
-        };
-        timer.Start();
-        return timer;
+            s_answered.Add(form);
+            // Answered after this tick, so that a dialog the answer opens is seen by the next one.
+            if (s_answers.Count > 0) form.BeginInvoke(s_answers.Dequeue(), form);
+            else s_unexpected.Add(form.Text + ": " + MessageText(form));
+        }
+        if (s_unexpected.Count > 0) foreach (var form in open) form.Close();
     }
 
     /// <summary>Clicks the dialog's button with this text (Yes, OK, Save, Open...).</summary>

@@ -12,7 +12,7 @@ public sealed class BlinkAlternateEffect : BuiltInEffect
         byte brightness = 15,
         byte repeat = 2,
         byte step = 0)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(BuiltInEffectType.NhapNhayChanLe, columnCount)
     {
         Brightness = brightness;
         Background = background;

@@ -7,7 +7,7 @@ namespace Calriro.Core.Effects;
 public sealed class BlinkEffect : BuiltInEffect
 {
     public BlinkEffect(int columnCount, byte background = 0, byte brightness = 15, byte repeat = 2)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(BuiltInEffectType.NhapNhay, columnCount)
     {
         Brightness = brightness;
         Background = background;

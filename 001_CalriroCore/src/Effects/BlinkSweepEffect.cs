@@ -16,7 +16,7 @@ public sealed class BlinkSweepEffect : BuiltInEffect
         byte background = 0,
         byte brightness = 15,
         byte repeat = 10)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(fromRight ? BuiltInEffectType.NhapNhaySangTuPhai : BuiltInEffectType.NhapNhaySangTuTrai, columnCount)
     {
         _fromRight = fromRight;
         Brightness = brightness;

@@ -37,8 +37,8 @@ public sealed class DimmerAlternateEffect : BuiltInEffect
             }
             even = !even;
         }
-        // Parity is not reset between passes; with an even ColumnCount it is back to true, so each
-        // column now runs the opposite way.
+        // Parity starts again from true, so each column now runs the opposite way.
+        even = true;
         for (var x = 0; x < ColumnCount; x++)
         {
             for (var step = half; step < width; step++)

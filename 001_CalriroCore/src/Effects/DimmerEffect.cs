@@ -3,7 +3,7 @@ using Calriro.Core.Models;
 
 namespace Calriro.Core.Effects;
 
-/// <summary>Sáng dần / tắt dần (SangDan).</summary>
+/// <summary>Sáng dần / tắt dần (SangDan, ToiDan, SangDanTatDan).</summary>
 public sealed class DimmerEffect : BuiltInEffect
 {
     private readonly DimmerMode _mode;
@@ -14,7 +14,12 @@ public sealed class DimmerEffect : BuiltInEffect
         byte background = 0,
         byte brightness = 15,
         byte step = 1)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(mode switch
+        {
+            DimmerMode.FadeIn => BuiltInEffectType.SangDan,
+            DimmerMode.FadeOut => BuiltInEffectType.ToiDan,
+            _ => BuiltInEffectType.SangDanTatDan,
+        }, columnCount)
     {
         _mode = mode;
         Brightness = brightness;
@@ -32,9 +37,9 @@ public sealed class DimmerEffect : BuiltInEffect
         {
             return null;
         }
-        // Background 0, Brightness 15, Step 1 gives 16 rows. Step 4 gives 16 / 4 = 4, plus one for
-        // the remainder 15 % 4 = 3, so 5 rows.
-        var rowCount = (Brightness - Background + 1) / Step;
+        // Background 0, Brightness 15, Step 1 gives 16 rows. Step 4 gives 15 / 4 + 1 = 4, plus one
+        // for the remainder 15 % 4 = 3, so 5 rows.
+        var rowCount = (Brightness - Background) / Step + 1;
         if ((Brightness - Background) % Step != 0)
         {
             rowCount++;

@@ -10,7 +10,7 @@ public sealed class DimmerSweepEffect : BuiltInEffect
     private readonly bool _fromRight;
 
     public DimmerSweepEffect(int columnCount, bool fromRight)
-        : base(BuiltInEffectType.DimmerChanLe, columnCount)
+        : base(fromRight ? BuiltInEffectType.DimmerTuPhai : BuiltInEffectType.DimmerTuTrai, columnCount)
     {
         _fromRight = fromRight;
         Background = 0;

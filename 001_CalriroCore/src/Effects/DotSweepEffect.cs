@@ -11,7 +11,7 @@ public sealed class DotSweepEffect : BuiltInEffect
 
     public DotSweepEffect(int columnCount, bool fromRight,
         byte background = 0, byte brightness = 15, byte thickness = 1)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(fromRight ? BuiltInEffectType.SangDiemTuPhai : BuiltInEffectType.SangDiemTuTrai, columnCount)
     {
         _fromRight = fromRight;
         Brightness = brightness;
@@ -27,12 +27,12 @@ public sealed class DotSweepEffect : BuiltInEffect
     {
         var size = ColumnCount;
         var value = CreateBackground(size);
-        // One row per column, lighting column index and the Thickness - 1 after it; with
-        // _fromRight the rows run in reverse so the dot travels the other way. Thickness 0 leaves
-        // only background.
+        // One row per column, lighting column index and the Thickness - 1 after it up to the last
+        // column; with _fromRight the rows run in reverse so the dot travels the other way.
+        // Thickness 0 leaves only background.
         for (var index = 0; index < size; index++)
         {
-            for (var thickness = 0; thickness < Thickness; thickness++)
+            for (var thickness = 0; thickness < Thickness && index + thickness < size; thickness++)
                 value[_fromRight ? size - index - 1 : index, index + thickness] = Brightness;
         }
         return value;

@@ -6,7 +6,10 @@ namespace Calriro.Core.Effects;
 /// Sao băng chạy thẳng, có thể làm ngược chiều đuôi và chọn trái/phải.
 /// </summary>
 public sealed class MeteorEffect(int columnCount, bool leftToRight, byte background = 0, byte brightness = 15,
-    byte spacing = 0, byte runners = 3, byte tailLength = 8, bool reverseTail = false) : TailEffect(columnCount, background, brightness, spacing, runners, tailLength)
+    byte spacing = 0, byte runners = 3, byte tailLength = 8, bool reverseTail = false) : TailEffect(
+    reverseTail ? (leftToRight ? BuiltInEffectType.SaoBangDaoTuTrai : BuiltInEffectType.SaoBangDaoTuPhai)
+        : leftToRight ? BuiltInEffectType.SaoBangTuTrai : BuiltInEffectType.SaoBangTuPhai,
+    columnCount, background, brightness, spacing, runners, tailLength)
 {
     private readonly bool _leftToRight = leftToRight;
     private readonly bool _reverseTail = reverseTail;

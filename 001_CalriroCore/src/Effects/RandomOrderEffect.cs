@@ -15,7 +15,8 @@ public sealed class RandomOrderEffect : RandomEffect
         byte fade = 3,
         byte hold = 4,
         byte seed = 1)
-        : base(BuiltInEffectType.SangNgauNhien, columnCount, seed)
+        // Frames is not read here: the row count follows from Step, Fade and Hold.
+        : base(BuiltInEffectType.SangNgauNhien, columnCount, 0, seed)
     {
         Background = background;
         Brightness = brightness;

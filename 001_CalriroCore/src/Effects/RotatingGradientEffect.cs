@@ -9,7 +9,7 @@ public sealed class RotatingGradientEffect : BuiltInEffect
 {
     public RotatingGradientEffect(int columnCount, byte background = 0,
         byte brightness = 15, bool direction = false)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(BuiltInEffectType.VienSaoBang, columnCount)
     {
         Direction = direction;
         Brightness = brightness;

@@ -3,7 +3,7 @@ using Calriro.Core.Models;
 
 namespace Calriro.Core.Effects;
 
-/// <summary>Xếp chồng (SangDan).</summary>
+/// <summary>Xếp chồng (ChayDon).</summary>
 public sealed class StackEffect : BuiltInEffect
 {
     private readonly StackDirection _direction;
@@ -15,7 +15,12 @@ public sealed class StackEffect : BuiltInEffect
         byte brightness = 15,
         bool continuous = true,
         byte spacing = 4)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(direction switch
+        {
+            StackDirection.FromLeft => BuiltInEffectType.ChayDonTuTrai,
+            StackDirection.FromRight => BuiltInEffectType.ChayDonTuPhai,
+            _ => BuiltInEffectType.ChayDonTuHaiBen,
+        }, columnCount)
     {
         _direction = direction;
         Brightness = brightness;
@@ -34,8 +39,7 @@ public sealed class StackEffect : BuiltInEffect
 
     protected override CellMatrix? GenerateCore()
     {
-        // Spacing 0 is rejected here even though the range attribute allows it.
-        if (Brightness <= Background || Spacing < 1)
+        if (Brightness <= Background || Spacing < 0)
         {
             return null;
         }

@@ -9,9 +9,9 @@ namespace Calriro.Core.Effects;
 /// </summary>
 public abstract class TailEffect : BuiltInEffect
 {
-    protected TailEffect(int columnCount, byte background, byte brightness,
+    protected TailEffect(BuiltInEffectType type, int columnCount, byte background, byte brightness,
         int spacing, int runners, int tailLength)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(type, columnCount)
     {
         Background = background;
         Brightness = brightness;

@@ -7,7 +7,7 @@ namespace Calriro.Core.Effects;
 /// </summary>
 public sealed class WaveEffect(int columnCount, byte background = 0, byte brightness = 15,
     byte spacing = 0, byte runners = 1, byte tailLength = 8, bool leftToRight = false)
-    : TailEffect(columnCount, background, brightness, spacing, runners, tailLength)
+    : TailEffect(BuiltInEffectType.LuonSong, columnCount, background, brightness, spacing, runners, tailLength)
 {
     private readonly bool _leftToRight = leftToRight;
 

@@ -10,7 +10,13 @@ public sealed class WipeOffEffect : BuiltInEffect
     private readonly WipeDirection _direction;
 
     public WipeOffEffect(int columnCount, WipeDirection direction, byte background = 0, byte brightness = 15)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(direction switch
+        {
+            WipeDirection.FromLeft => BuiltInEffectType.TatDanTuTrai,
+            WipeDirection.FromRight => BuiltInEffectType.TatDanTuPhai,
+            WipeDirection.FromCenter => BuiltInEffectType.TatDanTuGiua,
+            _ => BuiltInEffectType.TatDanTuHaiBen,
+        }, columnCount)
     {
         _direction = direction;
         Brightness = brightness;

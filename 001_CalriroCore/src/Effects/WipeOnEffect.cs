@@ -14,7 +14,13 @@ public sealed class WipeOnEffect : BuiltInEffect
     /// generation compares them.
     /// </summary>
     public WipeOnEffect(int columnCount, WipeDirection direction, byte background = 0, byte brightness = 15)
-        : base(BuiltInEffectType.SangDan, columnCount)
+        : base(direction switch
+        {
+            WipeDirection.FromLeft => BuiltInEffectType.SangDanTuTrai,
+            WipeDirection.FromRight => BuiltInEffectType.SangDanTuPhai,
+            WipeDirection.FromCenter => BuiltInEffectType.SangDanTuGiua,
+            _ => BuiltInEffectType.SangDanTuHaiBen,
+        }, columnCount)
     {
         _direction = direction;
         Brightness = brightness;

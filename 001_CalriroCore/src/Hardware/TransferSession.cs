@@ -322,6 +322,7 @@ public sealed class TransferSession : IDisposable
         }
         if (Mode == HardwareMode.V60)
         {
+            RestartAckTimer();
             HandleV6(data);
             // Gói 132 byte là mạch V6.0 đang hỏi frame.
             if (data.Length == V6RequestLength)

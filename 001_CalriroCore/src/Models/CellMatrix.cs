@@ -187,7 +187,7 @@ public sealed class CellMatrix
             columns = target._columns - fromColumn;
 
         for (var i = 0; i < rowCount; i++)
-            Array.Copy(_data, (i + fromRow) * _columns, target._data, i * columns, columns);
+            Array.Copy(_data, (i + fromRow) * _columns, target._data, i * target._columns, columns);
     }
 
     /// <summary>Bỏ các dòng toàn rỗng phía cuối.</summary>
@@ -226,6 +226,7 @@ public sealed class CellMatrix
             if (next != null)
             {
                 this[_rows - 1, column] = next;
+                SortColumn(column);
                 Remove(0, column + 1, cumulative);
             }
         }

@@ -350,19 +350,19 @@ public sealed class FrameBuilder(
     /// Two cells pack into one byte and an odd column count rounds up: 7 columns and 10 rows give 4
     /// bytes per row, 40 in all.
     /// </summary>
-    private static short EffectSize(EffectModel effect) => (short)(effect.Value.RowCount * ((effect.Columns + 1) / 2));
-    private static short GroupSize(GroupModel group)
+    private static int EffectSize(EffectModel effect) => effect.Value.RowCount * ((effect.Columns + 1) / 2);
+    private static int GroupSize(GroupModel group)
     {
-        short size = 0;
+        int size = 0;
         foreach (var effect in group.Effects) size += EffectSize(effect);
         return size;
     }
-    private static short GroupSizeWithDelays(GroupModel group)
+    private static int GroupSizeWithDelays(GroupModel group)
     {
-        short size = 0;
-        short delays = (short)(group.Delays?.Length ?? 0);
-        foreach (var effect in group.Effects) { size += EffectSize(effect); size += delays; }
-        return size;
+        int size = 0;
+        int delays = group.Delays?.Length ?? 0;
+        foreach (var effect in group.Effects) size += EffectSize(effect);
+        return size + delays;
     }
     private byte[] LedData()
     {
@@ -472,7 +472,7 @@ public sealed class FrameBuilder(
             int address = baseAddress;
             for (int previous = 0; previous < i; previous++)
             {
-                address += groupData[previous].Length + delayLength;
+                address += groupData[previous].Length + (groups[previous].Delays?.Length ?? 0);
             }
             int nextAddress = groupData[i].Length + address;
             // Each group takes seven bytes: column count, then big-endian start address, end

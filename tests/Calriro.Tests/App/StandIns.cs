@@ -49,6 +49,9 @@ internal sealed class StandIns : IDisposable
     /// <summary>Makes the board act as a newly plugged one.</summary>
     public void Plug() => Process.Start("kill", $"-USR1 {_process.Id}")!.WaitForExit();
 
+    /// <summary>Makes the board stop answering, as one pulled out during a transfer.</summary>
+    public void Pause() => Process.Start("kill", $"-STOP {_process.Id}")!.WaitForExit();
+
     public void Dispose()
     {
         if (!_process.HasExited) _process.Kill();

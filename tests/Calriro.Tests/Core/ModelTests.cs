@@ -12,11 +12,32 @@ public class ModelTests
     [MemberData(nameof(Catalog))]
     public void EveryCatalogEffectGeneratesAMatrix(BuiltInEffectType type)
     {
-        var matrix = EffectCatalog.Create(type, 8).Generate();
+        var effect = EffectCatalog.Create(type, 8);
+        Assert.Equal(type, effect.EffectType);
+        var matrix = effect.Generate();
         Assert.NotNull(matrix);
         Assert.True(matrix.RowCount > 0);
         Assert.Equal(8, matrix.ColumnCount);
         Assert.All(matrix.Data, v => Assert.InRange(v ?? 0, 0, 15));
+    }
+
+    [Fact]
+    public void EffectRowsFollowTheirSettings()
+    {
+        // Step 3 ramps through every third level up to full brightness.
+        var dimmer = (DimmerEffect)EffectCatalog.Create(BuiltInEffectType.SangDan, 1);
+        dimmer.Step = 3;
+        Assert.Equal(new byte?[] { 0, 3, 6, 9, 12, 15 }, dimmer.Generate().Data);
+
+        // With five columns the first column still turns round in the second half.
+        var alternate = EffectCatalog.Create(BuiltInEffectType.DimmerChanLe, 5).Generate();
+        Assert.Equal((byte?)15, alternate[0, 0]);
+        Assert.Equal((byte?)0, alternate[16, 0]);
+
+        // A thick dot stops at the last column instead of running into the next row.
+        var dot = (DotSweepEffect)EffectCatalog.Create(BuiltInEffectType.SangDiemTuTrai, 5);
+        dot.Thickness = 3;
+        Assert.Equal(new byte?[] { 0, 0, 0, 0, 15 }, dot.Generate().GetRow(4));
     }
 
     [Fact]

@@ -42,6 +42,25 @@ public class ProtocolTests
     }
 
     [Fact]
+    public void GroupDelaysAreCountedOnceEachGroup()
+    {
+        var groups = Samples.Groups();
+        groups[0].Delays = new byte[6];
+        groups[1].Delays = [9, 8, 7];
+        var package = Build(groups);
+
+        // V9: the second group's 24-bit offset, at header byte 7, points at its own delays.
+        var v90 = package.V90.Skip(1).SelectMany(f => f.Skip(8).Take(FrameBuilder.PayloadSize)).ToArray();
+        Assert.Equal(new byte[] { 9, 8, 7 }, v90.Skip(v90[7]).Take(3));
+
+        // V6: data follows the 64-byte header from the first group's start address; each group's
+        // delays follow its data, at the big-endian end address.
+        var v60 = package.V60.Skip(1).SelectMany(f => f.Skip(7).Take(FrameBuilder.PayloadSize)).ToArray();
+        var end = 64 + (v60[10] << 8 | v60[11]) - (v60[1] << 8 | v60[2]);
+        Assert.Equal(new byte[] { 9, 8, 7 }, v60.Skip(end).Take(3));
+    }
+
+    [Fact]
     public void LockedProgramIsRefused()
     {
         var package = Build(Samples.Groups(), lockReadBack: true);

@@ -823,8 +823,8 @@ public class CellGrid : Control
         for (int r = 0; r <= visibleRows; r++)
             g.DrawLine(GridStyle.LinePen, rowHeaderW, headerH + r * cellH, rightEdge, headerH + r * cellH);
 
-        PaintSpans(g, cellW, cellH, headerH, rowHeaderW, visibleRows);
         PaintCells(g, e.ClipRectangle, cellW, cellH, headerH, rowHeaderW, visibleRows, columns);
+        PaintSpans(g, cellW, cellH, headerH, rowHeaderW, visibleRows);
 
         // The selection is drawn last so its brush overlays the cells.
         var sel = SelectedRange;

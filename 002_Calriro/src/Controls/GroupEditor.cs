@@ -243,8 +243,10 @@ public class GroupEditor : UserControl
 	private void RestoreState(GroupSheet state)
 	{
 		// Restoring does not push onto the history, so redo entries are kept. The effects are
-		// rebuilt lazily through _dirty.
+		// rebuilt lazily through _dirty. The channel count is not part of the history, so the
+		// restored cells keep the group's current count.
 		_sheet.Restore(state);
+		_sheet.SetColumnCount(_model.ColumnCount);
 		_sheet.SplitDelaySpans();
 		BindSheet();
 		_dirty = true;

@@ -175,6 +175,8 @@ public partial class MainForm : Form
         }
         var cols = Math.Min(DefaultNewGroupColumns, 255 - used);
         var editor = AddEditor(new GroupModel(cols), null);
+        // The port map is sized to the total channel count, which the new group changes.
+        _portMap = null;
         ActivateEditor(editor);
         pnlWorkspace.ScrollToEnd();
     }
@@ -184,7 +186,7 @@ public partial class MainForm : Form
         var editor = new GroupEditor(model, rowDelays)
         {
             Margin = new Padding(0, 0, LogicalToDeviceUnits(5), 0),
-            Height = GroupHeight,
+            Height = Math.Max(LogicalToDeviceUnits(200), GroupHeight),
         };
         editor.RemoveRequested += (_, _) => RemoveEditor(editor);
         editor.ColumnCountChanged += (_, _) => OnGroupColumnsChanged();
@@ -215,6 +217,7 @@ public partial class MainForm : Form
         }
         flowGroups.Controls.Remove(editor);
         editor.Dispose();
+        _portMap = null;
         UpdateStartColumns();
     }
 
@@ -478,7 +481,10 @@ public partial class MainForm : Form
         // change clears it.
         var package = new FrameBuilder(groups, CurrentSettings, _portMap, _config.LockReadBack).BuildAll();
         using var dlg = new TransferForm(package) { TransferCount = _counter.TransferSuccess };
+        // The transfer holds the port, so a settings push waits until it is over.
+        _busy = true;
         dlg.ShowDialog(this);
+        _busy = false;
         // The dialog updates the transfer counter, which is copied back and saved even when the
         // transfer fails.
         _counter.TransferSuccess = dlg.TransferCount;
@@ -645,6 +651,10 @@ public partial class MainForm : Form
 
     private async void btnHardwareInfo_Click(object? sender, EventArgs e)
     {
+        if (_busy)
+        {
+            return;
+        }
         await RunDeviceTaskAsync(async link =>
         {
             var info = HardwareInfo.Parse(await link.QueryAsync(DeviceCommand.ReadHardwareInfo));
@@ -717,6 +727,7 @@ public partial class MainForm : Form
         }
         catch (Exception ex) when (ex is IOException or InvalidOperationException or TimeoutException or UnauthorizedAccessException)
         {
+            Toast.Show($"Không thành công: {ex.Message}", "Lỗi", 25);
         }
         finally
         {

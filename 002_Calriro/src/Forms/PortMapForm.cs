@@ -225,6 +225,7 @@ public partial class PortMapForm : Form
         }
         catch (Exception ex) when (ex is IOException or InvalidOperationException or TimeoutException or UnauthorizedAccessException)
         {
+            Toast.Show($"Không thành công: {ex.Message}", "Lỗi", 25);
         }
         finally
         {

@@ -164,6 +164,13 @@ public class BoardTests
             Assert.Equal(new byte[] { 1, 2, 1, 1, 1, 1, 1, 1 }, map.Header);
             Assert.Equal(inDialog!.ToMapData(), map.ToMapData());
             Assert.Equal(1, map.ToMapData()[8]);
+
+            // A group added or removed changes the channel count, so the map no longer applies.
+            Ui.Key(main.Form, Keys.Control | Keys.G);
+            Assert.Null(Ui.Field<PortMap?>(main.Form, "_portMap"));
+            using (Ui.Answer(f => Ui.Handler(f, "btnSave_Click"))) Ui.Handler(main.Form, "btnConfig_Click");
+            Ui.Handler(main.Editors[1], "btnRemove_Click");
+            Assert.Null(Ui.Field<PortMap?>(main.Form, "_portMap"));
             main.Close();
         });
     }
@@ -174,7 +181,13 @@ public class BoardTests
         using var board = StandIns.Board();
         Ui.Run(() =>
         {
-            var main = new Main();
+            var main = WithProgram();
+            // A download started at once holds the port; the push waits for it.
+            Ui.Field<MobileSlider>(main.Form, "sliderSpeed").Value = 120;
+            var busy = false;
+            using (Ui.Answer(_ => busy = Ui.Field<bool>(main.Form, "_busy"))) Ui.Key(main.Form, Keys.T);
+            Ui.Until(() => Ui.Toasts().Any(t => t.StartsWith("Thành công")), what: "the success notice");
+            Assert.True(busy);
             Ui.Field<MobileSlider>(main.Form, "sliderSpeed").Value = 150;
             Ui.Field<MobileSlider>(main.Form, "sliderBrightness").Value = 60;
             // The sliders wait half a second after the last change, then push both.
@@ -207,6 +220,24 @@ public class BoardTests
             Ui.Until(() => count.Text == "2", what: "the second board");
             Assert.Equal(2, form.TransferCount);
             Assert.True(form.Visible);
+        });
+    }
+
+    [Fact]
+    public void AV6BoardThatStopsAnsweringIsReported()
+    {
+        using var board = StandIns.Board("--v6");
+        Ui.Run(() =>
+        {
+            var groups = new List<GroupModel> { new(8) { Delays = new byte[100] } };
+            groups[0].Effects.Add(new EffectModel(new CellMatrix(100, 8, 7)) { Delay = 1 });
+            using var form = new TransferForm(new FrameBuilder(groups, GlobalSettings.Default, null!).BuildAll());
+            Ui.Field<TransferSession>(form, "_session").Progress += (sent, _) => { if (sent > 0) board.Pause(); };
+            using (Ui.Answer(Ui.Click("OK")))
+            {
+                form.Show();
+                Ui.Until(() => Ui.Field<Label>(form, "lblStatus").Text == "Lỗi", what: "the failure");
+            }
         });
     }
 

@@ -55,6 +55,11 @@ public class GroupTests
             Assert.Equal((byte?)12, sheet().Cells[3, 6]);
             Ui.Key(main.Form, Keys.Control | Keys.Y);
             Assert.Equal(2, sheet().RowCount);
+
+            // The channel count is no edit to undo: the cells keep the new count.
+            Ui.Field<SingleStepNumericUpDown>(editor, "numChannels").Value = 10;
+            Ui.Key(main.Form, Keys.Control | Keys.Z);
+            Assert.Equal(10, sheet().ColumnCount);
             main.Close();
         });
     }

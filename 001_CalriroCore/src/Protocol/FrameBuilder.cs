@@ -357,16 +357,10 @@ public sealed class FrameBuilder(
         foreach (var effect in group.Effects) size += EffectSize(effect);
         return size;
     }
-    private static int GroupSizeWithDelays(GroupModel group)
-    {
-        int size = 0;
-        int delays = group.Delays?.Length ?? 0;
-        foreach (var effect in group.Effects) size += EffectSize(effect);
-        return size + delays;
-    }
+    private static int GroupSizeWithDelays(GroupModel group) => GroupSize(group) + (group.Delays?.Length ?? 0);
     private byte[] LedData()
     {
-        var result = new List<byte>(groups.Sum(DataLength));
+        var result = new List<byte>(groups.Sum(GroupSize));
         foreach (var group in groups) AppendGroupData(result, group);
         return result.ToArray();
     }
@@ -382,8 +376,6 @@ public sealed class FrameBuilder(
         }
         return result.ToArray();
     }
-    private static int DataLength(GroupModel group) =>
-        group.Effects.Sum(e => e.Value.RowCount * ((e.Columns + 1) / 2));
 
     private static void AppendGroupData(List<byte> buffer, GroupModel group)
     {

@@ -175,8 +175,6 @@ public partial class MainForm : Form
         }
         var cols = Math.Min(DefaultNewGroupColumns, 255 - used);
         var editor = AddEditor(new GroupModel(cols), null);
-        // The port map is sized to the total channel count, which the new group changes.
-        _portMap = null;
         ActivateEditor(editor);
         pnlWorkspace.ScrollToEnd();
     }
@@ -202,8 +200,8 @@ public partial class MainForm : Form
         flowGroups.Controls.SetChildIndex(btnAddGroup, flowGroups.Controls.Count - 1);
         flowGroups.ResumeLayout();
         // Start columns are running sums of column counts. For example, groups of 8, 4 and 8 start
-        // at 0, 8 and 12.
-        UpdateStartColumns();
+        // at 0, 8 and 12. The new group also changes the total, so the port map is dropped.
+        OnGroupColumnsChanged();
         return editor;
     }
 
@@ -217,8 +215,7 @@ public partial class MainForm : Form
         }
         flowGroups.Controls.Remove(editor);
         editor.Dispose();
-        _portMap = null;
-        UpdateStartColumns();
+        OnGroupColumnsChanged();
     }
 
     private void ClearGroups()

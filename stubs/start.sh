@@ -5,13 +5,13 @@
 # Usage: stubs/start.sh [file.Ledv8 | file.l4u]
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-dotnet build "$root/002_Calriro" -nologo -v q >/dev/null
+dotnet build "$root/Calriro" -nologo -v q >/dev/null
 shim=$("$root/stubs/board/shim.sh")
 python3 "$root/stubs/board/board.py" --link /dev/ttyUSB0 &
 board=$!
 python3 -m http.server 8765 --bind 127.0.0.1 --directory "$root/stubs/update" >/dev/null 2>&1 &
 update=$!
 trap 'kill $board $update 2>/dev/null' EXIT
-run=(mono "$root/002_Calriro/bin/Debug/net48/Calriro.exe" "$@")
+run=(mono "$root/Calriro/bin/Debug/net48/Calriro.exe" "$@")
 [ -n "${DISPLAY:-}" ] || run=(xvfb-run -a "${run[@]}")
 LD_PRELOAD=$shim "${run[@]}"

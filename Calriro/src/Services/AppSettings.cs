@@ -53,13 +53,13 @@ public static class AppSettings
 
 	public static AppConfig LoadConfig(out bool isNew)
 	{
-		AppConfig appConfig = ReadJson<AppConfig>("Configs");
+		AppConfig? appConfig = ReadJson<AppConfig>(ConfigsKey);
 		// The caller uses isNew to spot a first run; it is computed before the migration writes
 		// anything.
 		isNew = appConfig == null;
-		AppConfig appConfig2 = appConfig ?? new AppConfig();
-		Migrate(appConfig2);
-		return appConfig2;
+		appConfig ??= new AppConfig();
+		Migrate(appConfig);
+		return appConfig;
 	}
 
 	/// <summary>
@@ -68,31 +68,27 @@ public static class AppSettings
 	/// </summary>
 	private static void Migrate(AppConfig config)
 	{
-		int num = ReadConfigVersion();
-		if (num >= 1)
+		if (ReadConfigVersion() >= CurrentConfigVersion)
 		{
 			return;
 		}
-		if (num < 1)
-		{
-			config.LockReadBack = false;
-		}
+		config.LockReadBack = false;
 		SaveConfig(config);
-		WriteConfigVersion(1);
+		WriteConfigVersion(CurrentConfigVersion);
 	}
 
 	private static int ReadConfigVersion()
 	{
 		try
 		{
-			using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Calriro\\Calriro_V8");
+			using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(SoftwareKeyPath);
 			// A missing key, a missing value or a value that is not a DWORD all count as version
 			// 0.
-			if (!(registryKey?.GetValue("ConfigVersion") is int num))
+			if (registryKey?.GetValue(ConfigVersionKey) is not int version)
 			{
 				return 0;
 			}
-			return num;
+			return version;
 		}
 		catch (Exception ex) when (ex is System.Security.SecurityException || ex is IOException || ex is UnauthorizedAccessException)
 		{
@@ -104,8 +100,8 @@ public static class AppSettings
 	{
 		try
 		{
-			using RegistryKey registryKey = Registry.CurrentUser.CreateSubKey("Software\\Calriro\\Calriro_V8");
-			registryKey.SetValue("ConfigVersion", version, RegistryValueKind.DWord);
+			using RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(SoftwareKeyPath);
+			registryKey.SetValue(ConfigVersionKey, version, RegistryValueKind.DWord);
 		}
 		catch (Exception ex) when (ex is System.Security.SecurityException || ex is IOException || ex is UnauthorizedAccessException)
 		{
@@ -114,24 +110,24 @@ public static class AppSettings
 
 	public static void SaveConfig(AppConfig config)
 	{
-		WriteJson("Configs", config);
+		WriteJson(ConfigsKey, config);
 	}
 
 	public static UsageCounter LoadCounter()
 	{
-		return ReadJson<UsageCounter>("Counter") ?? new UsageCounter();
+		return ReadJson<UsageCounter>(CounterKey) ?? new UsageCounter();
 	}
 
 	public static void SaveCounter(UsageCounter counter)
 	{
-		WriteJson("Counter", counter);
+		WriteJson(CounterKey, counter);
 	}
 
 	private static T? ReadJson<T>(string key) where T : class
 	{
 		try
 		{
-			using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Calriro\\Calriro_V8");
+			using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(SoftwareKeyPath);
 			// An empty stored string is treated like an absent value, so callers fall back to
 			// defaults.
 			if (registryKey?.GetValue(key) is string json && json.Length > 0)
@@ -152,7 +148,7 @@ public static class AppSettings
 	{
 		try
 		{
-			using RegistryKey registryKey = Registry.CurrentUser.CreateSubKey("Software\\Calriro\\Calriro_V8");
+			using RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(SoftwareKeyPath);
 			registryKey.SetValue(key, JsonSerializer.Serialize(value, JsonOptions), RegistryValueKind.String);
 		}
 		catch (Exception ex) when (ex is System.Security.SecurityException || ex is IOException || ex is UnauthorizedAccessException)
@@ -188,20 +184,20 @@ public static class AppVersion
 		}
 		// Build metadata after '+' becomes a dotted tail that the digit scan then cuts off, so
 		// "1.2.3+abc" reads as 1.2.3 and "v1.2" reads as 0.0.
-		string text2 = text.Trim().Replace('+', '.');
-		text2 = new string(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.TakeWhile(text2, (char c) => char.IsDigit(c) || c == '.'))).Trim('.');
-		if (text2.Length == 0)
+		string digits = text.Trim().Replace('+', '.');
+		digits = new string(digits.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()).Trim('.');
+		if (digits.Length == 0)
 		{
 			return new Version(0, 0);
 		}
 		// Version.TryParse rejects a lone number, so "5" becomes "5.0".
-		if (!text2.Contains('.'))
+		if (!digits.Contains('.'))
 		{
-			text2 += ".0";
+			digits += ".0";
 		}
 		// Input that is still malformed, such as more than four parts, yields 0.0 rather than
 		// throwing.
-		if (Version.TryParse(text2, out Version result))
+		if (Version.TryParse(digits, out Version result))
 		{
 			return result;
 		}

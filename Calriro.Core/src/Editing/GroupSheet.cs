@@ -78,20 +78,19 @@ public sealed class GroupSheet
     public void SyncTimingRows()
     {
         var rows = Cells.RowCount;
-        // shrink holds the old timing row count.
-        var shrink = Timing.RowCount;
-        if (rows > shrink)
+        var oldRows = Timing.RowCount;
+        if (rows > oldRows)
         {
-            Timing.AddRows(rows - shrink);
-            for (var r = shrink; r < rows; r++)
+            Timing.AddRows(rows - oldRows);
+            for (var r = oldRows; r < rows; r++)
             {
                 Timing[r, RepeatColumn] = 1;
                 Timing[r, DelayColumn] = 1;
             }
         }
-        else if (rows < shrink)
+        else if (rows < oldRows)
         {
-            Timing.RemoveLastRows(shrink - rows);
+            Timing.RemoveLastRows(oldRows - rows);
             // Spans starting past the new end are removed and spans crossing it are cut. Any left
             // with one row are dropped: with 5 rows, a 4-row span at row 3 becomes 2 rows.
             Spans.RemoveAll(s => s.Row >= rows);

@@ -30,7 +30,7 @@ public sealed class CandleEffect : RandomEffect
         if (Brightness <= Background || Frames < 1 || Smooth < 1) return null;
         // Flicker stays between Brightness minus Amplitude and Brightness, never below Background.
         // Defaults: max(0, 15 - 6) = 9.
-        var low = Math.Max((int)Background, Brightness - Amplitude);
+        var low = Math.Max(Background, Brightness - Amplitude);
         var random = CreateRandom();
         var value = CreateBackground(Frames);
         var current = new int[ColumnCount];

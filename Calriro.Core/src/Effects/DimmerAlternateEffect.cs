@@ -20,14 +20,14 @@ public sealed class DimmerAlternateEffect : BuiltInEffect
 
     protected override CellMatrix? GenerateCore()
     {
-        // Step 0 would divide by zero in the width formula.
+        // Step 0 would divide by zero in the row count formula.
         if (Step == 0) return null;
         // Rows cover one cycle, fading each way once. Defaults 15, 0, step 1 give 16 / 1 * 2 = 32
         // rows, 16 per half.
-        var width = (Brightness - Background + 1) / Step * 2;
-        if (width < 0) return null;
-        var half = width / 2;
-        var value = new CellMatrix(width, ColumnCount);
+        var rowCount = (Brightness - Background + 1) / Step * 2;
+        if (rowCount < 0) return null;
+        var half = rowCount / 2;
+        var value = new CellMatrix(rowCount, ColumnCount);
         var even = true;
         for (var x = 0; x < ColumnCount; x++)
         {
@@ -41,7 +41,7 @@ public sealed class DimmerAlternateEffect : BuiltInEffect
         even = true;
         for (var x = 0; x < ColumnCount; x++)
         {
-            for (var step = half; step < width; step++)
+            for (var step = half; step < rowCount; step++)
             {
                 value[step, x] = Level(!even, step - half);
             }

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Calriro.Core.Models;
 
 namespace Calriro.Core.Effects;
@@ -20,7 +21,7 @@ public sealed class DotSweepEffect : BuiltInEffect
         Delay = 3;
     }
 
-    [System.ComponentModel.DisplayName("Dày nét")]
+    [DisplayName("Dày nét")]
     public byte Thickness { get; set; }
 
     protected override CellMatrix? GenerateCore()

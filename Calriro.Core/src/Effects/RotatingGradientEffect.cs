@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Calriro.Core.Models;
 
 namespace Calriro.Core.Effects;
@@ -17,7 +18,7 @@ public sealed class RotatingGradientEffect : BuiltInEffect
         Delay = 2;
     }
 
-    [System.ComponentModel.DisplayName("Chiều chạy")]
+    [DisplayName("Chiều chạy")]
     public bool Direction { get; set; }
 
     protected override CellMatrix? GenerateCore()
@@ -41,14 +42,14 @@ public sealed class RotatingGradientEffect : BuiltInEffect
             if (Direction)
             {
                 value[frame, 0] = value[frame - 1, size - 1];
-                for (var row = 1; row < size; row++)
-                    value[frame, row] = value[frame - 1, row - 1];
+                for (var column = 1; column < size; column++)
+                    value[frame, column] = value[frame - 1, column - 1];
             }
             else
             {
                 value[0, frame] = value[size - 1, frame - 1];
-                for (var column = 1; column < size; column++)
-                    value[column, frame] = value[column - 1, frame - 1];
+                for (var row = 1; row < size; row++)
+                    value[row, frame] = value[row - 1, frame - 1];
             }
         }
         return value;

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Calriro.Core.Models;
 
 namespace Calriro.Core.Effects;
@@ -20,13 +21,13 @@ public sealed class SineChaseEffect : BuiltInEffect
         Delay = 2;
     }
 
-    [System.ComponentModel.DisplayName("Bước sóng"), NumericRange(2, 64)]
+    [DisplayName("Bước sóng"), NumericRange(2, 64)]
     public byte Wavelength { get; set; }
 
-    [System.ComponentModel.DisplayName("Số bước"), NumericRange(2, 64)]
+    [DisplayName("Số bước"), NumericRange(2, 64)]
     public byte Steps { get; set; }
 
-    [System.ComponentModel.DisplayName("Chiều ngược")]
+    [DisplayName("Chiều ngược")]
     public bool Reverse { get; set; }
 
     protected override CellMatrix? GenerateCore()

@@ -42,10 +42,10 @@ public sealed class WipeOffEffect : BuiltInEffect
                         value[r, c] = Brightness; // dark from the left
                 break;
             case WipeDirection.FromRight:
-                // Here c is the row, and row c stays lit in columns 0 to ColumnCount - c - 1.
-                for (var c = 0; c < rows; c++)
-                    for (var r = c; r < ColumnCount; r++)
-                        value[c, ColumnCount - r - 1] = Brightness; // dark from the right (mirrored)
+                // Row r stays lit in columns 0 to ColumnCount - r - 1.
+                for (var r = 0; r < rows; r++)
+                    for (var c = r; c < ColumnCount; c++)
+                        value[r, ColumnCount - c - 1] = Brightness; // dark from the right (mirrored)
                 break;
             // Row 0 is lit everywhere but the center, and the last row is all background, so
             // darkness spreads outward from the center.

@@ -26,8 +26,6 @@ public sealed class TransferSession : IDisposable
     /// as stalled.
     /// </summary>
     private const int AckTimeoutMs = 500;
-    private const byte V6Ack = 170;
-    private const int V6RequestLength = 132;
 
     private readonly TransferPackage _package;
     private readonly SerialLink _link;
@@ -220,10 +218,10 @@ public sealed class TransferSession : IDisposable
         }
         ListUsablePorts(ports, unusable);
         // When nothing answered, the first port that could be opened is still reported as current.
-        var native = System.Linq.Enumerable.FirstOrDefault(ports, p => !unusable.Contains(p));
-        if (native is not null)
+        var firstUsable = ports.FirstOrDefault(p => !unusable.Contains(p));
+        if (firstUsable is not null)
         {
-            PortChanged?.Invoke(native);
+            PortChanged?.Invoke(firstUsable);
         }
     }
 
@@ -233,7 +231,7 @@ public sealed class TransferSession : IDisposable
         // of the search still holds.
         if (unusable.Count > 0)
         {
-            PortsListed?.Invoke([.. System.Linq.Enumerable.Where(ports, p => !unusable.Contains(p))]);
+            PortsListed?.Invoke([.. ports.Where(p => !unusable.Contains(p))]);
         }
     }
 
@@ -292,7 +290,7 @@ public sealed class TransferSession : IDisposable
         {
             return;
         }
-        if (IsPlugRequest(data))
+        if (DeviceReply.IsPlugRequest(data))
         {
             // A plug request alone does not count as a handshake reply, which is what triggers the
             // single resend in the search.
@@ -304,14 +302,6 @@ public sealed class TransferSession : IDisposable
         }
         _context.Post(_ => HandleResponse(data), null);
     }
-
-    /// <summary>
-    /// Gói <c>88 AA AA</c> ở đầu hoặc cuối dữ liệu — không phải lời đáp bắt tay.
-    /// </summary>
-    internal static bool IsPlugRequest(byte[] data) =>
-        data.Length >= 3 &&
-        ((data[0] == 0x88 && data[1] == 0xAA && data[2] == 0xAA) ||
-         (data[^3] == 0x88 && data[^2] == 0xAA && data[^1] == 0xAA));
 
     internal void HandleResponse(byte[] data)
     {
@@ -325,7 +315,7 @@ public sealed class TransferSession : IDisposable
             RestartAckTimer();
             HandleV6(data);
             // Gói 132 byte là mạch V6.0 đang hỏi frame.
-            if (data.Length == V6RequestLength)
+            if (data.Length == DeviceReply.V6RequestLength)
             {
                 Mode = HardwareMode.V60;
             }
@@ -364,12 +354,12 @@ public sealed class TransferSession : IDisposable
                 // generated for it.
                 _link.SendCommand(DeviceCommand.StartSendData);
             }
-            if (data.Length == V6RequestLength)
+            if (data.Length == DeviceReply.V6RequestLength)
             {
                 Mode = HardwareMode.V60;
             }
         }
-        else if (IsPlugRequest(data))
+        else if (DeviceReply.IsPlugRequest(data))
         {
             // A plug request that is not a handshake reply starts a fresh search. The task is not
             // awaited, so its failures are not observed here.
@@ -381,7 +371,7 @@ public sealed class TransferSession : IDisposable
     /// Each call sends at most one frame; the next one is sent only after the board echoes the
     /// following handshake.
     /// </summary>
-    private void SendNextFrame(System.Collections.Generic.IReadOnlyList<byte[]> frames)
+    private void SendNextFrame(IReadOnlyList<byte[]> frames)
     {
         if (_frameIndex < frames.Count)
         {
@@ -412,13 +402,13 @@ public sealed class TransferSession : IDisposable
     {
         var frames = _package.V60;
         // Gói 132 byte: mạch V6.0 hỏi frame kế tiếp.
-        if (data.Length == V6RequestLength && _frameIndex < frames.Count)
+        if (data.Length == DeviceReply.V6RequestLength && _frameIndex < frames.Count)
         {
             TryWrite(frames[_frameIndex]);
             _frameIndex++;
         }
         // Only packets starting with 170 advance or finish the transfer.
-        if (data[0] != V6Ack)
+        if (data[0] != DeviceReply.V6Ack)
         {
             return;
         }

@@ -251,7 +251,7 @@ public sealed class CellMatrix
         }
         values.Sort();
         for (var i = 0; i < _rows; i++)
-            this[i, column] = i < values.Count ? (byte?)values[i] : null;
+            this[i, column] = i < values.Count ? values[i] : null;
     }
 
     /// <summary>Ghi <paramref name="length"/> giá trị liên tiếp từ <paramref name="startValue"/> vào đầu cột.</summary>

@@ -96,7 +96,7 @@ public sealed class PortMap
         for (var i = 0; i < Header.Length; i++)
         {
             // Headers above 15 are cut modulo 10, so 23 becomes 3.
-            if (Header[i] > 15)
+            if (Header[i] > MaxPortsPerChannel)
                 Header[i] = (byte)(Header[i] % 10);
         }
 

@@ -64,13 +64,9 @@ public sealed class FrameBuilder(
     /// <summary>Builds V80 transfer packages.</summary>
     public List<byte[]> BuildV80()
     {
-        int rom = RomFormatV8;
         byte[] header = HeaderV80();
         byte[] data = LedData();
-        int o = 0;
-        byte[] payload = new byte[header.Length + data.Length]; header.CopyTo(payload.AsSpan(o)); o += header.Length;
-        data.CopyTo(payload.AsSpan(o)); o += data.Length;
-        return Frame((byte)rom, payload);
+        return Frame(RomFormatV8, [.. header, .. data]);
     }
     /// <summary>Builds V82 transfer packages.</summary>
     public List<byte[]> BuildV82()
@@ -81,40 +77,21 @@ public sealed class FrameBuilder(
         // The table starts right after the header and LED data, so its offset is their combined
         // length.
         byte[] table = BuildRowDelayTable(dataOffset);
-        byte[] payload;
-        int rom;
         // An empty table means either no effect has row delays or the table would not fit in
         // 16-bit offsets; the package then falls back to the plain V8 format.
         if (table.Length > 0)
         {
-            rom = RomFormatRowDelay;
-            payload = new byte[header.Length + data.Length + table.Length];
-            int o = 0;
-            header.CopyTo(payload.AsSpan(o)); o += header.Length;
-            data.CopyTo(payload.AsSpan(o)); o += data.Length;
-            table.CopyTo(payload.AsSpan(o)); o += table.Length;
-            return Frame((byte)rom, payload, dataOffset);
+            return Frame(RomFormatRowDelay, [.. header, .. data, .. table], dataOffset);
         }
 
-        rom = RomFormatV8;
-        payload = new byte[header.Length + data.Length];
-        {
-            int o = 0;
-            header.CopyTo(payload.AsSpan(o)); o += header.Length;
-            data.CopyTo(payload.AsSpan(o)); o += data.Length;
-        }
-        return Frame((byte)rom, payload);
+        return Frame(RomFormatV8, [.. header, .. data]);
     }
     /// <summary>Builds V90 transfer packages.</summary>
     public List<byte[]> BuildV90()
     {
-        int rom = RomFormatV9;
         byte[] header = HeaderV90();
         byte[] data = LedDataWithDelays();
-        int o = 0;
-        byte[] payload = new byte[header.Length + data.Length]; header.CopyTo(payload.AsSpan(o)); o += header.Length;
-        data.CopyTo(payload.AsSpan(o)); o += data.Length;
-        return Frame((byte)rom, payload);
+        return Frame(RomFormatV9, [.. header, .. data]);
     }
     private List<byte[]> Frame(byte romFormat, byte[] payload, int rowDelayOffset = 0)
     {
@@ -209,7 +186,7 @@ public sealed class FrameBuilder(
             GroupModel group = groups[i];
             header[i] = (byte)group.ColumnCount;
             header[i + 5] = (byte)group.Effects.Count;
-            header[i * 2 + 10] = (byte)((short)dataOffset >> 8);
+            header[i * 2 + 10] = (byte)(dataOffset >> 8);
             header[i * 2 + 11] = (byte)dataOffset;
             dataOffset += GroupSize(group);
         }
@@ -296,7 +273,7 @@ public sealed class FrameBuilder(
         EffectModel effect, int repeat)
     {
         // Entry layout: first row delay, repeat, switch delay, then the row count big-endian.
-        short rowCount = (short)effect.Value.RowCount;
+        int rowCount = effect.Value.RowCount;
         info[offset]     = effect.RowDelay(0);
         info[offset + 1] = (byte)repeat;
         info[offset + 2] = (byte)effect.DelaySwitchEffect;
@@ -453,7 +430,6 @@ public sealed class FrameBuilder(
         // More than five groups yields an empty header, and the payload then starts directly with
         // group data.
         if (groups.Count > 5) return [];
-        const int baseAddress = BaseAddressV6;
         var header = new byte[64];
         for (int i = 0; i < groups.Count; i++)
         {
@@ -461,7 +437,7 @@ public sealed class FrameBuilder(
             int delayLength = group.Delays?.Length ?? 0;
             // Byte 35 accumulates the total column count, wrapping at 256.
             header[35] += (byte)group.ColumnCount;
-            int address = baseAddress;
+            int address = BaseAddressV6;
             for (int previous = 0; previous < i; previous++)
             {
                 address += groupData[previous].Length + (groups[previous].Delays?.Length ?? 0);
@@ -486,7 +462,7 @@ public sealed class FrameBuilder(
         int position = 0;
         foreach (var effect in group.Effects)
         {
-            bool priorPosition = false;
+            bool lowNibbleFilled = false;
             foreach (byte? nullableColor in effect.Value.Data)
             {
                 // A null cell, or data that runs past the sized buffer, replaces the whole group's
@@ -494,14 +470,14 @@ public sealed class FrameBuilder(
                 if (!nullableColor.HasValue || position >= data.Length)
                     return new byte[1];
                 byte color = nullableColor.Value;
-                if (!priorPosition)
+                if (!lowNibbleFilled)
                 {
-                    priorPosition = true;
+                    lowNibbleFilled = true;
                     data[position] |= color;
                 }
                 else
                 {
-                    priorPosition = false;
+                    lowNibbleFilled = false;
                     data[position] |= (byte)(data[position] + color * 16);
                     position++;
                 }

@@ -80,19 +80,19 @@ public static class ProgramReader
         // the record index keeps running from one group to the next.
         for (var i = 0; i < groupCount; i++)
         {
-            var tong = flash[i];
-            channels += tong;
-            var group = new GroupModel((int)tong);
-            var columns = flash[i + 5];
+            var columns = flash[i];
+            channels += columns;
+            var group = new GroupModel(columns);
+            var effectCount = flash[i + 5];
             // The address is big-endian: bytes 0x01, 0x2C give 300.
-            var address = (int)flash[i * 2 + 10] * 256 + flash[i * 2 + 11];
-            for (var j = 0; j < columns; j++)
+            var address = flash[i * 2 + 10] * 256 + flash[i * 2 + 11];
+            for (var j = 0; j < effectCount; j++)
             {
                 var info = 20 + effectNumber * 5;
                 effectNumber++;
                 // The address advances by reference, so a group's effects are read back to back
                 // from one start address. Names restart at "HU 1" in each group.
-                group.Effects.Add(ReadEffect(flash, info, (int)tong, ref address, "HU " + (j + 1)));
+                group.Effects.Add(ReadEffect(flash, info, columns, ref address, "HU " + (j + 1)));
             }
             maxAddress = Math.Max(maxAddress, address);
             groups.Add(group);
@@ -121,19 +121,19 @@ public static class ProgramReader
 
         for (var i = 0; i < groupCount; i++)
         {
-            var tong = flash[i * 5];
-            var group = new GroupModel((int)tong);
-            var columns = flash[i * 5 + 1];
+            var columns = flash[i * 5];
+            var group = new GroupModel(columns);
+            var effectCount = flash[i * 5 + 1];
             // Unlike 8.0 this is little-endian: low 0x2C at +2 and high 0x01 at +3 give 300.
-            var address = (int)flash[i * 5 + 3] * 256 + (int)flash[i * 5 + 2];
-            for (var j = 0; j < columns; j++)
+            var address = flash[i * 5 + 3] * 256 + flash[i * 5 + 2];
+            for (var j = 0; j < effectCount; j++)
             {
                 // Records follow the 5-byte group table; with 3 groups the first record is at byte
                 // 15.
                 var info = groupCount * 5 + effectNumber * 5;
                 effectNumber++;
                 // Names run on across groups, so a second group's first effect may be "HU 4".
-                group.Effects.Add(ReadEffect(flash, info, (int)tong, ref address, "HU " + effectNumber));
+                group.Effects.Add(ReadEffect(flash, info, columns, ref address, "HU " + effectNumber));
             }
             maxAddress = Math.Max(maxAddress, address);
             groups.Add(group);
@@ -200,20 +200,20 @@ public static class ProgramReader
     {
         // The row count is big-endian, with the high byte at info + 3 and the low byte at info +
         // 4.
-        var rows = (int)flash[info + 3] * 256 + (int)flash[info + 4];
+        var rows = flash[info + 3] * 256 + flash[info + 4];
         var value = new CellMatrix(rows, columns);
         for (var i = 0; i < rows; i++)
         {
             // Each row starts on a fresh byte, so an odd column count leaves the last low nibble
             // unused: 3 columns use 2 bytes per row, as do 4. Cell values are always 0-15.
-            var flag = false;
+            var lowNibble = false;
             for (var j = 0; j < columns; j++)
             {
                 var packed = flash[address];
                 byte nibble;
-                if (!flag)
+                if (!lowNibble)
                 {
-                    flag = true;
+                    lowNibble = true;
                     nibble = (byte)(packed >> 4); // nibble cao
                     // A last cell taken from a high nibble still moves on to the next byte.
                     if (j == columns - 1)
@@ -221,7 +221,7 @@ public static class ProgramReader
                 }
                 else
                 {
-                    flag = false;
+                    lowNibble = false;
                     nibble = (byte)(packed & 15); // nibble thấp
                     address++;
                 }

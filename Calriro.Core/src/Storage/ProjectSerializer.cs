@@ -74,12 +74,12 @@ public static class ProjectSerializer
 
             // Imported groups are always created with GroupDelay on.
             var group = new GroupModel(cols, true);
-            var data2 = new CellMatrix(rows, cols);
+            var cells = new CellMatrix(rows, cols);
             // Copies only as many bytes as both sides hold; extra source bytes are dropped and
             // uncovered cells keep what the new matrix holds.
-            for (int k = 0; k < matrix.Length && k < data2.Data.Length; k++)
-                data2.Data[k] = matrix[k];
-            group.Effects.Add(new EffectModel(data2));
+            for (int k = 0; k < matrix.Length && k < cells.Data.Length; k++)
+                cells.Data[k] = matrix[k];
+            group.Effects.Add(new EffectModel(cells));
 
             result.Add(new V6Group(group, delay));
         }

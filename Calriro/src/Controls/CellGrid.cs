@@ -1,5 +1,6 @@
 using Calriro.Core.Editing;
 using Calriro.Core.Models;
+using Calriro.Core.Storage;
 using System.ComponentModel;
 
 namespace Calriro.Controls;
@@ -403,15 +404,15 @@ public class CellGrid : Control
     {
         var cells = CopySelection();
         if (cells is null) return;
-        System.Windows.Forms.Clipboard.SetText(Calriro.Core.Storage.ProjectSerializer.SerializeCells(cells));
+        Clipboard.SetText(ProjectSerializer.SerializeCells(cells));
     }
 
     /// <summary>Pastes cells from the Windows clipboard to the top left corner
     /// of the selection.</summary>
     public void PasteFromClipboard(bool keepPosition)
     {
-        if (!System.Windows.Forms.Clipboard.ContainsText()) return;
-        var cells = Calriro.Core.Storage.ProjectSerializer.DeserializeCells(System.Windows.Forms.Clipboard.GetText());
+        if (!Clipboard.ContainsText()) return;
+        var cells = ProjectSerializer.DeserializeCells(Clipboard.GetText());
         if (cells is not null) Paste(cells, keepPosition);
     }
 
@@ -601,9 +602,9 @@ public class CellGrid : Control
         // start dragging after moving at least one cell height
         if (_dragging || Math.Abs(e.X - _mouseDownAt.X) >= CellHeight || Math.Abs(e.Y - _mouseDownAt.Y) >= CellHeight)
         {
-            var cell = RowAt(e.Y);
+            var row = RowAt(e.Y);
             // Dragging from the row header keeps whole rows selected.
-            _end = _selectingRows ? new(ColumnCount - 1, cell) : new(MultiColumnSelect ? ColumnAt(e.X) : _anchor.X, cell);
+            _end = _selectingRows ? new(ColumnCount - 1, row) : new(MultiColumnSelect ? ColumnAt(e.X) : _anchor.X, row);
             CorrectSpanSelection();
             _dragging = true;
             _waitDrag = false;
@@ -909,10 +910,10 @@ public class CellGrid : Control
         {
             int top = headerH + (r - _firstRow) * cellH;
             // Data is flat and row-major, so cell (r, c) is at index r * columns + c.
-            int row = r * columns;
+            int rowStart = r * columns;
             for (int c = 0; c < columns; c++)
             {
-                if (cells[row + c] is not byte value) continue;
+                if (cells[rowStart + c] is not byte value) continue;
                 // The one-pixel inset leaves the grid lines visible.
                 var area = new Rectangle(rowHeaderW + c * cellW + 1, top + 1, cellW - 1, cellH - 1);
                 if (FillCells) g.FillRectangle(LedPalette.BrushFor(value), area);

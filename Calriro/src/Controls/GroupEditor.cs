@@ -198,8 +198,8 @@ public class GroupEditor : UserControl
 			byte d = (byte)Math.Clamp(delay, 1, MaxTotalColumns);
 			for (int i = 0; i < value.RowCount; i++)
 			{
-				_sheet.SetTiming(sel.Y + i, 1, d); // Trễ
-				_sheet.SetTiming(sel.Y + i, 0, 1); // Lặp
+				_sheet.SetTiming(sel.Y + i, GroupSheet.DelayColumn, d);
+				_sheet.SetTiming(sel.Y + i, GroupSheet.RepeatColumn, 1);
 			}
 		}
 		finally
@@ -476,7 +476,7 @@ public class GroupEditor : UserControl
 	private void mnuGoto_Click(object? sender, EventArgs e)
 	{
 		// The dialog counts rows from 1, and the grid counts them from 0.
-		if (NumberInputDialog.Ask(this, "Nhảy tới hàng", 1, 20000,
+		if (NumberInputDialog.Ask(this, "Nhảy tới hàng", 1, GroupSheet.MaxRowCount,
 				gridCells.FirstVisibleRow + 1) is { } row)
 			gridCells.FirstVisibleRow = row - 1;
 	}
@@ -550,7 +550,7 @@ public class GroupEditor : UserControl
 		if (_sheet.MoveBlock(sel.Y, up, groupDelay: false) is not { } block)
 			return;
 		gridCells.ClearSelection();
-		gridTiming.Select(new Rectangle(col, block.Item1, 1, block.Item2));
+		gridTiming.Select(new Rectangle(col, block.Start, 1, block.Length));
 		MarkChanged();
 	}
 

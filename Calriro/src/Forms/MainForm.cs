@@ -43,7 +43,7 @@ public partial class MainForm : Form
     private static readonly string DriverInstallerPath = Path.Combine(AppContext.BaseDirectory, "Calriro Driver.exe");
 
     private readonly string? _fileToOpen;
-    private readonly System.Windows.Forms.Timer _romUpdateTimer = new() { Interval = 500 };
+    private readonly System.Windows.Forms.Timer _romUpdateTimer = new() { Interval = RomUpdateDelayMs };
     /// <summary>Timer dùng chung cho cả mở lẫn đóng.</summary>
     private readonly System.Windows.Forms.Timer _librarySlide = new() { Interval = LibrarySlideTickMs };
     private PortMap? _portMap;
@@ -498,7 +498,7 @@ public partial class MainForm : Form
             $"Thành công {(dlg.HardwareMode == HardwareMode.V60 ? "( Mạch V6.x ) " : string.Empty)}{(locked ? "\nĐã khoá đọc lại chương trình" : string.Empty)}",
             "Thông báo", locked ? 20 : 10);
 
-        // Ash boards ignore per-row delays, so the user is told that the shared delay is used
+        // V8.0 boards ignore per-row delays, so the user is told that the shared delay is used
         // instead.
         if (package.HasRowDelays && dlg.HardwareMode == HardwareMode.V80)
         {
@@ -690,9 +690,9 @@ public partial class MainForm : Form
         {
             // The fixed 136-byte packet carries header 170 and command 6 with speed and brightness
             // in bytes 2 and 3; all remaining bytes stay zero.
-            var packet = new byte[136];
+            var packet = new byte[SerialLink.CommandSize];
             packet[0] = 170;
-            packet[1] = 6;
+            packet[1] = (byte)DeviceCommand.UpdateSpeedBrightness;
             packet[2] = settings.SpeedByte;
             packet[3] = settings.BrightnessByte;
             link.Write(packet);

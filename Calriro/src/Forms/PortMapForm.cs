@@ -22,7 +22,7 @@ public partial class PortMapForm : Form
     public PortMapForm(PortMap map)
     {
         InitializeComponent();
-        btnReset.Image = Calriro.Controls.Glyphs.Restore(LogicalToDeviceUnits(20), System.Drawing.Color.FromArgb(0x46, 0x4C, 0x56));
+        btnReset.Image = Glyphs.Restore(LogicalToDeviceUnits(20), Color.FromArgb(0x46, 0x4C, 0x56));
         // The dialog edits a copy. The caller's map stays untouched, and Result is only set by
         // Save or by a successful device write.
         _map = map.Clone();
@@ -164,9 +164,9 @@ public partial class PortMapForm : Form
             frame[9] = info[9];
             frame[10] = info[10];
             frame[11] = info[11];
-            byte[] rom = _map.ToMapData();
-            Array.Copy(rom, 0, frame, 18, rom.Length);
-            for (int i = 18 + rom.Length; i < frame.Length; i++) frame[i] = 0xFF;
+            byte[] mapData = _map.ToMapData();
+            Array.Copy(mapData, 0, frame, 18, mapData.Length);
+            for (int i = 18 + mapData.Length; i < frame.Length; i++) frame[i] = 0xFF;
             link.Write(frame);
 
             Result = _map.Clone();
@@ -180,9 +180,9 @@ public partial class PortMapForm : Form
         {
             // The port count is applied first so that FromRom below builds the matrices with the
             // board's port count. A reply of 0 ports is ignored.
-            byte[] cnt = await link.QueryAsync(DeviceCommand.ReadHardwareInfo, 50);
-            if (cnt.Length > 2 && cnt[0] == 0x88 && cnt[1] == 0x03 && cnt[2] > 0)
-                _map.SetPortCount(cnt[2]);
+            byte[] hardwareInfo = await link.QueryAsync(DeviceCommand.ReadHardwareInfo, 50);
+            if (hardwareInfo.Length > 2 && hardwareInfo[0] == 0x88 && hardwareInfo[1] == 0x03 && hardwareInfo[2] > 0)
+                _map.SetPortCount(hardwareInfo[2]);
 
             byte[] info = await link.QueryAsync(DeviceCommand.ReadRom, 50);
             // At least 19 bytes are needed so there is map data from offset 18 onward.
@@ -247,16 +247,16 @@ public partial class PortMapForm : Form
         // px work area with a 300 px source grid gives at most 1540 px, less the 80-unit margin.
         int maxTargetWidth = area.Width - sSize.Width - LogicalToDeviceUnits(80);
         int hScroll = SystemInformation.HorizontalScrollBarHeight;
-        pnlTarget.Size = new System.Drawing.Size(
+        pnlTarget.Size = new Size(
             Math.Min(tSize.Width + 4, maxTargetWidth),
             headerArea + tSize.Height + hScroll + 6);
         gridSource.Size = sSize;
         int targetGridTop = pnlTarget.Top + gridTarget.Bottom;
         // Căn mép dưới của bảng source theo bảng target (nhưng không đè lên thanh công cụ)
         int srcTop = Math.Max(pnlToolbar.Bottom + LogicalToDeviceUnits(8), targetGridTop - sSize.Height);
-        gridSource.Location = new System.Drawing.Point(pnlTarget.Right + LogicalToDeviceUnits(10), srcTop);
+        gridSource.Location = new Point(pnlTarget.Right + LogicalToDeviceUnits(10), srcTop);
 
-        int clientWidth = Math.Max(gridSource.Right + LogicalToDeviceUnits(12), pnlToolbar.GetPreferredSize(System.Drawing.Size.Empty).Width);
-        ClientSize = new System.Drawing.Size(clientWidth, Math.Max(pnlTarget.Bottom, gridSource.Bottom) + LogicalToDeviceUnits(12));
+        int clientWidth = Math.Max(gridSource.Right + LogicalToDeviceUnits(12), pnlToolbar.GetPreferredSize(Size.Empty).Width);
+        ClientSize = new Size(clientWidth, Math.Max(pnlTarget.Bottom, gridSource.Bottom) + LogicalToDeviceUnits(12));
     }
 }

@@ -7,11 +7,11 @@ internal static class AppInitializer
 {
 	public static void Initialize()
 	{
-		global::System.Windows.Forms.Application.EnableVisualStyles();
-		global::System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+		Application.EnableVisualStyles();
+		Application.SetCompatibleTextRenderingDefault(defaultValue: false);
 #if NET
-		global::System.Windows.Forms.Application.SetHighDpiMode(HighDpiMode.SystemAware);
-		global::System.Windows.Forms.Application.SetDefaultFont(new Font(new FontFamily("Segoe UI"), 9f));
+		Application.SetHighDpiMode(HighDpiMode.SystemAware);
+		Application.SetDefaultFont(new Font(new FontFamily("Segoe UI"), 9f));
 #endif
 	}
 }

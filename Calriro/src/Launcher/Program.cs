@@ -17,8 +17,8 @@ internal static class Program
         AppInitializer.Initialize();
         // CatchException sends UI-thread exceptions to ThreadException, which shows a message
         // instead of ending the process.
-        global::System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
-        global::System.Windows.Forms.Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e)
+        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+        Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e)
         {
             HandleException(e.Exception);
         };
@@ -26,16 +26,15 @@ internal static class Program
         // first.
         AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ex = e.ExceptionObject as Exception;
-            if (ex != null)
+            if (e.ExceptionObject is Exception ex)
             {
                 HandleException(ex);
             }
         };
         // The first argument naming an existing file is opened; if none does, null is passed and
         // no file is opened.
-        string text = args.FirstOrDefault((string f) => File.Exists(f));
-        global::System.Windows.Forms.Application.Run(new MainForm(text));
+        string? path = args.FirstOrDefault(File.Exists);
+        Application.Run(new MainForm(path));
     }
 
     private static void HandleException(Exception ex)

@@ -294,7 +294,7 @@ public sealed class FrameBuilder(
         // Holds one two-byte little-endian pointer per effect in group order; effects without row
         // delays keep a zero pointer.
         var pointers = new byte[pairCount * 2];
-        var list = new List<byte>();
+        var delays = new List<byte>();
         int pair = 0;
         foreach (var group in groups)
         foreach (var effect in group.Effects)
@@ -304,18 +304,18 @@ public sealed class FrameBuilder(
                 // Pointers count from the payload start, including the pointer block itself: with
                 // a table offset of 1000 and three effects, the first delayed effect points to
                 // 1006.
-                int pointer = tableOffset + pointers.Length + list.Count;
+                int pointer = tableOffset + pointers.Length + delays.Count;
                 pointers[pair * 2] = (byte)pointer;
                 pointers[pair * 2 + 1] = (byte)(pointer >> 8);
                 for (int row = 0; row < effect.Value.RowCount; row++)
-                    list.Add(Math.Max((byte)1, effect.RowDelay(row)));
+                    delays.Add(Math.Max((byte)1, effect.RowDelay(row)));
             }
             // The pair index advances for every effect so pointer slots stay aligned with effect
             // order.
             pair++;
         }
 
-        return [.. pointers, .. list];
+        return [.. pointers, .. delays];
     }
     private static void WriteAddress24(byte[] buffer, int offset, int value)
     {

@@ -184,7 +184,7 @@ public partial class MainForm : Form
         var editor = new GroupEditor(model, rowDelays)
         {
             Margin = new Padding(0, 0, LogicalToDeviceUnits(5), 0),
-            Height = Math.Max(LogicalToDeviceUnits(200), GroupHeight),
+            Height = EditorHeight,
         };
         editor.RemoveRequested += (_, _) => RemoveEditor(editor);
         editor.ColumnCountChanged += (_, _) => OnGroupColumnsChanged();
@@ -279,10 +279,12 @@ public partial class MainForm : Form
 
     private int GroupHeight => pnlWorkspace.ViewportSize.Height;
 
+    /// <summary>Editors never get shorter than 200 logical units, even when the viewport is smaller.</summary>
+    private int EditorHeight => Math.Max(LogicalToDeviceUnits(200), GroupHeight);
+
     private void pnlWorkspace_Resize(object? sender, EventArgs e)
     {
-        // Editors never get shorter than 200 logical units, even when the viewport is smaller.
-        var h = Math.Max(LogicalToDeviceUnits(200), GroupHeight);
+        var h = EditorHeight;
         flowGroups.SuspendLayout();
         foreach (var editor in Editors)
         {
